@@ -1,0 +1,15 @@
+namespace FixOS.Data
+{
+    /// <summary>
+    /// Conclusions the player can choose in a report.
+    /// </summary>
+    public enum ReportConclusion
+    {
+        InsufficientData,
+        NoKnownThreats,
+        DangerousFile,
+        FraudulentLink,
+        UnauthorizedAccess,
+        MaliciousViewer
+    }
+}

@@ -1,0 +1,10 @@
+namespace Load
+{
+    /// <summary>
+    /// Notified once the game has started.
+    /// </summary>
+    public interface IGameStartListener
+    {
+        void OnGameStarted();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Load
+{
+    /// <summary>
+    /// Loads a scene by name.
+    /// </summary>
+    public interface ILoadingScene
+    {
+        void Load(string sceneName);
+    }
+}
