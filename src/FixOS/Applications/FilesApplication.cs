@@ -54,9 +54,9 @@ namespace FixOS.Applications
                             ? _visuals.Get(file.Data.DisguisedAsDocument ? "file_document" : "file_" + file.Data.Kind.ToString().ToLowerInvariant())
                             : null);
 
-                    // Only the "project" file of an order with no incident is tagged for the
-                    // tutorial, so the tutorial points at exactly that row.
-                    if (Order.Data.Kind == IncidentKind.None && file.Data.Id == "project")
+                    // Only the "project" file of the tutorial order is tagged, so the tutorial
+                    // points at exactly that row.
+                    if (Order.Data.Kind == OrderKind.Tutorial && file.Data.Id == "project")
                     {
                         TutorialTarget.Assign(row.gameObject, "tutorial.file");
                     }

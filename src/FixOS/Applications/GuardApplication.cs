@@ -136,9 +136,9 @@ namespace FixOS.Applications
 
             foreach (var candidate in World.Orders)
             {
-                // Locked orders and orders with no sessions get no account row, so they cannot be
-                // opened here.
-                if (candidate.Status == OrderStatus.Locked || candidate.Sessions.Count == 0)
+                // Orders not revealed yet and orders with no sessions get no account row, so they
+                // cannot be opened here.
+                if (!candidate.IsRevealed || candidate.Sessions.Count == 0)
                 {
                     continue;
                 }

@@ -1,4 +1,5 @@
 using FixOS.Data;
+using FixOS.UI;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;

@@ -97,7 +97,7 @@ namespace FixOS.Audio
 
         private void OnSettled(OrderRuntime order)
         {
-            Play(order.Status == OrderStatus.Completed ? SoundType.ReportCompleted : SoundType.ReportError);
+            Play(order.Status == OrderStatus.Completed ? SoundType.Success : SoundType.Error);
         }
 
         private void OnScanCompleted(OrderRuntime order, string fileId)
@@ -117,15 +117,15 @@ namespace FixOS.Audio
                 return;
             }
 
-            if (notice.Type == NoticeType.NewOrder)
+            if (notice.Type == NoticeType.Info)
             {
-                Play(notice.Title == "Новый заказ" ? SoundType.NewMessage : SoundType.Notification);
+                Play(notice.Title == "Новый заказ" ? SoundType.Message : SoundType.Notification);
             }
             else if (notice.Type == NoticeType.Warning)
             {
                 // A warning with no order id counts as a general error; one tied to an order means
                 // a deadline.
-                Play(string.IsNullOrEmpty(notice.OrderId) ? SoundType.Error : SoundType.Deadline);
+                Play(string.IsNullOrEmpty(notice.OrderId) ? SoundType.Error : SoundType.Warning);
             }
             else if (notice.Type == NoticeType.Error && string.IsNullOrEmpty(notice.OrderId))
             {

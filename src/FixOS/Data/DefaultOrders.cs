@@ -288,10 +288,10 @@ namespace FixOS.Data
                 Goal("Добавить запрос банковского кода", ConditionType.EvidenceCollected, "request", ApplicationType.Link, "links"),
                 Goal("Добавить проверку настоящего сервиса", ConditionType.EvidenceCollected, "cabinet", ApplicationType.Link, "links")
             };
-            // The conclusion is always Phishing, and files and sessions are null. A case that
+            // The conclusion is always FraudulentLink, and files and sessions are null. A case that
             // needs files alongside a link has to be built by hand, as CreateStudio does.
             return new OrderData(id, title, client, avatar, description, opening, success, kind, reward,
-                experience, duration, ReportConclusion.Phishing, null, new List<LinkData> { link }, null,
+                experience, duration, ReportConclusion.FraudulentLink, null, new List<LinkData> { link }, null,
                 evidence, required, goals, day);
         }
 
@@ -483,7 +483,7 @@ namespace FixOS.Data
                 "Пришла смска с просьбой доплатить за посылку. Это вообще нормально?",
                 "Привет. Жду посылку, и тут смска: надо доплатить за доставку. Вроде всё уже оплатил. Вот ссылка: https://parcel-help.test/delivery. Это нормально или лучше не лезть?",
                 "Да, в приложении посылка нашлась. Спасибо, а я уже почти собрался платить.",
-                OrderKind.Delivery, 180, 30, 360, ReportConclusion.Phishing,
+                OrderKind.Delivery, 180, 30, 360, ReportConclusion.FraudulentLink,
                 null, links, null, evidence, new List<string> { "domain", "secret", "official" }, goals, 1);
         }
 
@@ -574,13 +574,13 @@ namespace FixOS.Data
                 Goal("Сохранить обложку", ConditionType.FileAvailable, "cover", ApplicationType.Files, "files")
             };
 
-            // The only case here concluding FakeDownload. Both the link fact and the file fact are
+            // The only case here concluding MaliciousViewer. Both the link fact and the file fact are
             // required.
             return new OrderData(id, title, client, avatar,
                 "В архив с моими работами положили какую-то программу. Не понимаю, зачем она там.",
                 "Привет! Мне собрали архив с рисунками, а внутри ещё какая-то программа. Сказали, без неё работы не открыть: https://artbox-tools.test/viewer. Я пока не запускала. Можешь посмотреть? Рисунки очень не хочется потерять.",
                 "Фух, спасибо! Уже думала, придётся всё собирать заново. Держи маленькую открытку от меня :)",
-                OrderKind.Portfolio, 300, 60, 600, ReportConclusion.FakeDownload,
+                OrderKind.Portfolio, 300, 60, 600, ReportConclusion.MaliciousViewer,
                 files, links, null, evidence, new List<string> { "source", "viewer_analysis" }, goals, 1);
         }
     }

@@ -116,12 +116,12 @@ namespace FixOS.Data
                 return false;
             }
 
-            // Only days 1 to 3 are accepted. Training orders may have zero or negative duration;
+            // Only days 1 to 3 are accepted. Tutorial orders may have zero or negative duration;
             // every other kind needs a positive one.
             if (_day < 1 || _day > 3 || _reward < 0 || _experience < 0 ||
                 !Enum.IsDefined(typeof(OrderKind), _kind) ||
                 !Enum.IsDefined(typeof(ReportConclusion), _correctConclusion) ||
-                (_kind != OrderKind.Training && _durationSeconds <= 0))
+                (_kind != OrderKind.Tutorial && _durationSeconds <= 0))
             {
                 message = "Некорректная награда или срок заказа " + _id;
                 return false;

@@ -5,6 +5,7 @@ namespace FixOS.Data
     /// </summary>
     public enum ReportConclusion
     {
+        None,
         InsufficientData,
         NoKnownThreats,
         DangerousFile,
