@@ -135,7 +135,9 @@ namespace FixOS.Audio
 
         private void OnFeedback(bool success, string message)
         {
-            if (!success)
+            // A refusal without a message is no mistake (a view asked on a view switch), so it is
+            // silent, as NotificationView shows no card for it.
+            if (!success && !string.IsNullOrEmpty(message))
             {
                 Play(SoundType.Error);
             }
