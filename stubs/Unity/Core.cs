@@ -267,7 +267,8 @@ namespace UnityEngine
         public static ScriptableObject CreateInstance(Type type) => (ScriptableObject)Activator.CreateInstance(type, true);
     }
 
-    public class Transform : Component
+    /// <summary>Enumerates its children, as in the engine.</summary>
+    public class Transform : Component, IEnumerable
     {
         internal readonly List<Transform> _children = new List<Transform>();
         internal Transform _parent;
@@ -285,6 +286,8 @@ namespace UnityEngine
         public Vector3 localScale { get { return _localScale; } set { _localScale = value; } }
 
         public Transform GetChild(int index) => _children[index];
+
+        public IEnumerator GetEnumerator() => _children.ToArray().GetEnumerator();
 
         public int GetSiblingIndex() => _parent is null ? gameObject._scene?.Roots.IndexOf(gameObject) ?? 0 : _parent._children.IndexOf(this);
 

@@ -198,11 +198,8 @@ namespace UnityEngine
                 node._dying = true;
             foreach (var node in all)
                 foreach (var component in node._components.ToArray())
-                    if (component is MonoBehaviour { _lifeEnabled: true } behaviour)
-                    {
-                        behaviour._lifeEnabled = false;
-                        Send(behaviour, behaviour._lifeMessages.OnDisable);
-                    }
+                    if (component is MonoBehaviour behaviour)
+                        Disable(behaviour);
             foreach (var node in all)
                 foreach (var component in node._components.ToArray())
                     if (component is MonoBehaviour behaviour)
@@ -224,13 +221,17 @@ namespace UnityEngine
             }
         }
 
+        private static void Disable(MonoBehaviour behaviour)
+        {
+            if (!behaviour._lifeEnabled)
+                return;
+            behaviour._lifeEnabled = false;
+            Send(behaviour, behaviour._lifeMessages.OnDisable);
+        }
+
         private static void Retire(MonoBehaviour behaviour)
         {
-            if (behaviour._lifeEnabled)
-            {
-                behaviour._lifeEnabled = false;
-                Send(behaviour, behaviour._lifeMessages.OnDisable);
-            }
+            Disable(behaviour);
             StopCoroutines(behaviour);
             if (behaviour._lifeAwoken)
                 Send(behaviour, behaviour._lifeMessages.OnDestroy);
@@ -436,7 +437,7 @@ namespace UnityEngine
                 copy = list;
                 return true;
             }
-            if (!type.IsDefined(typeof(SerializableAttribute), false))
+            if (value is Delegate || type.Namespace?.StartsWith("System") == true || !type.IsDefined(typeof(SerializableAttribute), false))
                 return false;
             copy = Activator.CreateInstance(type, true);
             CopyFields(value, copy, map);

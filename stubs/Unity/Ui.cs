@@ -88,6 +88,8 @@ namespace UnityEngine.EventSystems
 
     public class EventSystem : MonoBehaviour
     {
+        /// <summary>None unless the host sets one; event data does not need it.</summary>
+        public static EventSystem current { get; set; }
     }
 
     public class BaseEventData
