@@ -98,20 +98,17 @@ namespace FixOS.Tests
         [Fact]
         public void Deadline_WarnsThenExpiresWithFineAndRatingLoss()
         {
-            var world = AfterTutorial();
+            var world = AtDayTwo();
             var notices = Notices(world);
             var settled = new List<OrderRuntime>();
             world.OrderSettled += settled.Add;
-            WaitFor(world, DefaultOrders.DeliveryId);
-            Accept(world, DefaultOrders.DeliveryId);
-            Solve(world, DefaultOrders.DeliveryId);
             Ok(world.TryBuyUpgrade(UpgradeType.Planner, out var m), m);
-            WaitFor(world, DefaultOrders.WorkshopId);
-            Accept(world, DefaultOrders.WorkshopId);
+            world.Tick(1);
+            Accept(world, "resume");
 
-            Advance(world, 481);
+            Advance(world, 421);
 
-            var order = world.GetOrder(DefaultOrders.WorkshopId);
+            var order = world.GetOrder("resume");
             var mine = notices.Where(n => n.OrderId == order.Id).ToList();
             Assert.Equal(new[] { "Новый заказ", "Скоро срок", "Скоро срок", "Скоро срок", "Заказ просрочен" }, mine.Select(n => n.Title));
             Assert.EndsWith("2 минуты", mine[1].Text);
@@ -119,9 +116,9 @@ namespace FixOS.Tests
             Assert.EndsWith("20 секунд", mine[3].Text);
             Assert.Equal(OrderStatus.Expired, order.Status);
             Assert.Same(order, settled.Last());
-            Assert.Equal(20 - 55, world.Credits);
-            Assert.Equal(55, world.TotalFines);
-            Assert.Equal(3.7, world.Rating, 3);
+            Assert.Equal(720 - 180 - 53, world.Credits);
+            Assert.Equal(53, world.TotalFines);
+            Assert.Equal(3.9, world.Rating, 3);
         }
 
         [Fact]
@@ -129,16 +126,16 @@ namespace FixOS.Tests
         {
             foreach (bool share in new[] { false, true })
             {
-                var world = AtDayTwo();
+                var world = AfterTutorial();
                 var notices = Notices(world);
                 world.Tick(1);
-                Accept(world, "resume");
+                Accept(world, DefaultOrders.DeliveryId);
                 while (!world.Incident.IsActive) world.Tick(1);
                 Assert.Contains(notices, n => n.Title == "Обращение о выплатах" && n.Type == NoticeType.Error);
-                var resume = world.GetOrder("resume");
-                double remaining = world.RemainingSeconds(resume);
+                var delivery = world.GetOrder(DefaultOrders.DeliveryId);
+                double remaining = world.RemainingSeconds(delivery);
                 Advance(world, 30);
-                Assert.Equal(remaining, world.RemainingSeconds(resume), 3);
+                Assert.Equal(remaining, world.RemainingSeconds(delivery), 3);
                 No(world.TryFinishIncident(out var m), m, "центр помощи");
 
                 if (share)
@@ -302,22 +299,24 @@ namespace FixOS.Tests
         [Fact]
         public void Refusals_FourthOrderAndWorkWhilePausedOrDuringTheIncident()
         {
-            var world = AtDayTwo();
+            const string id = DefaultOrders.DeliveryId;
+            var world = AfterTutorial();
             world.Tick(1);
-            Accept(world, "resume");
+            Accept(world, id);
             world.SetPaused(true);
             double pausedAt = world.ElapsedSeconds;
             world.Tick(5);
             Assert.Equal(pausedAt, world.ElapsedSeconds);
-            No(world.TryStartScan("resume", "resume_pdf", out var m), m, "паузе");
+            No(world.TryAnalyzeLink(id, "delivery_link", out var m), m, "паузе");
             world.SetPaused(false);
 
             while (!world.Incident.IsActive) world.Tick(1);
-            No(world.TryStartScan("resume", "resume_pdf", out m), m, "обращением");
-            No(world.TryAcceptOrder("invoice", out m), m, "обращением");
-            PreventIncident(world);
+            No(world.TryAnalyzeLink(id, "delivery_link", out m), m, "обращением");
+            No(world.TryAcceptOrder(DefaultOrders.WorkshopId, out m), m, "обращением");
 
+            world = AtDayTwo();
             WaitFor(world, "cloud_notice");
+            Accept(world, "resume");
             Accept(world, "invoice");
             Accept(world, "shop_account");
             No(world.TryAcceptOrder("cloud_notice", out m), m, "до трёх");

@@ -91,7 +91,7 @@ namespace FixOS.Applications
             {
                 _protectionText.gameObject.SetActive(_ownAccount);
                 _protectionText.text = World.IsRegistered
-                    ? "Подтверждение входа: включено"
+                    ? "Подтверждение входа: " + (World.Incident.SecondFactorEnabled ? "включено" : "выключено")
                     : "Профиль ещё не создан";
             }
 

@@ -17,7 +17,7 @@ namespace FixOS.Runtime
         /// <summary>Seconds between two arrivals; the day's first order arrives when its inbox starts.</summary>
         private const double ArrivalInterval = 90;
         /// <summary>The incident starts on this day, this many seconds after the day's inbox started.</summary>
-        private const int IncidentDay = 2;
+        private const int IncidentDay = 1;
         private const double IncidentDelay = 120;
         private const double ScanSeconds = 1.5;
         private const double SsdScanSeconds = 0.5;
