@@ -122,6 +122,23 @@ namespace FixOS.Tests
         }
 
         [Fact]
+        public void LeavingForTheMenu_WithSavingOff_AsksFirstAndSavesNothing()
+        {
+            NewGame(readLetter: false);
+            // Saving is an inspector setting of the session.
+            var session = UnityEngine.SceneManagement.SceneManager.GetSceneByName("Game").GetRootGameObjects()
+                .SelectMany(root => root.GetComponentsInChildren<GameSession>(true)).Single();
+            typeof(GameSession).GetField("_savingEnabled", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(session, false);
+
+            var pause = Type("call StoryLetterView Continue", "call PauseController RequestMainMenu", "show PauseController");
+            Assert.Contains("_exitText: Сохранение смены выключено", pause);
+            Assert.Contains("[ContinueButton \"Продолжить\"] off", Type("call PauseController ReturnToMainMenu", "wait 0.5", "show MainMenuController"));
+            GameSaveStorage.FlushPending();
+            Assert.False(GameSaveStorage.HasSave);
+        }
+
+        [Fact]
         public void Notifications_OneCardAtATime_DuplicatesMerged()
         {
             NewGame();
