@@ -39,7 +39,10 @@ namespace FixOS.Host
                 if (Console.IsInputRedirected) Console.WriteLine("> " + line);
                 if (!Execute(line, Console.Out)) break;
             }
-            // The last queued save is written before the process ends.
+            // As the engine does on quit, every object is disabled and destroyed (GameAudio keeps
+            // its volumes then); the last queued save is written before the process ends.
+            for (int i = SceneManager.sceneCount - 1; i >= 0; i--) SceneManager.UnloadSceneAsync(SceneManager.GetSceneAt(i));
+            EngineHost.RunFrame(0f);
             FixOS.Save.GameSaveStorage.FlushPending();
         }
 
