@@ -32,7 +32,7 @@ namespace FixOS.Host
             UnityEngine.Application.persistentDataPath = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "saves" : folder);
             Start();
             Console.WriteLine("call <View> <Method> [args] | click <View>.<field> [row] | type <View>.<field> <text> | " +
-                "toggle <View>.<field> on|off | slide <View>.<field> <value> | key escape | wait <seconds> | show <View> | quit");
+                "toggle <View>.<field> on|off | slide <View>.<field> <value> | drag <View>.<field> <dx,dy> | hover <View>.<field> on|off | key escape | wait <seconds> | show <View> | quit");
             string line;
             while ((line = Console.ReadLine()) != null)
             {
@@ -74,6 +74,8 @@ namespace FixOS.Host
                     case "show": Show(rest, output); return true;
                     case "call": Call(args, output); break;
                     case "click": Click(args, output); break;
+                    case "drag": Drag(args, output); break;
+                    case "hover": Pointer(args[0], output, args[1] == "on"); break;
                     case "type": Type(args[0], args.Length > 1 ? args[1] : "", output); break;
                     case "toggle": Control<Toggle>(args[0], output, toggle => toggle.isOn = args[1] == "on"); break;
                     case "slide": Control<Slider>(args[0], output, slider => slider.value = float.Parse(args[1], CultureInfo.InvariantCulture)); break;
@@ -185,6 +187,45 @@ namespace FixOS.Host
             {
                 if (handler is IPointerClickHandler click) click.OnPointerClick(pointer);
             }
+        }
+
+        /// <summary>
+        /// As the event system does for a pointer pressed on the object and moved by dx,dy: begin
+        /// drag, then drag.
+        /// </summary>
+        private static void Drag(string[] args, TextWriter output)
+        {
+            var part = Member(args[0], output);
+            if (part == null || !Convert(args[1], typeof(Vector2), out var by)) return;
+            var handlers = Node(part).GetComponents<Component>();
+            var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
+            foreach (var handler in handlers)
+            {
+                if (handler is IBeginDragHandler begin) begin.OnBeginDrag(pointer);
+            }
+            pointer.position = (Vector2)by;
+            foreach (var handler in handlers)
+            {
+                if (handler is IDragHandler drag) drag.OnDrag(pointer);
+            }
+        }
+
+        /// <summary>
+        /// The pointer enters (on) or leaves (off) the object.
+        /// </summary>
+        private static void Pointer(string target, TextWriter output, bool enter)
+        {
+            var part = Member(target, output);
+            if (part == null) return;
+            var pointer = new PointerEventData(EventSystem.current);
+            foreach (var handler in Node(part).GetComponents<Component>())
+            {
+                if (enter && handler is IPointerEnterHandler over) over.OnPointerEnter(pointer);
+                if (!enter && handler is IPointerExitHandler leave) leave.OnPointerExit(pointer);
+            }
+            if (Node(part).GetComponent<UITooltip>() is UITooltip tip
+                && typeof(UITooltip).GetField("_panel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tip) is GameObject panel)
+                output.WriteLine("tooltip " + (panel.activeSelf ? "shown: " + panel.GetComponentInChildren<TMP_Text>(true)?.text : "hidden"));
         }
 
         private static void Type(string target, string text, TextWriter output) =>

@@ -101,6 +101,8 @@ namespace FixOS.Tests
             var desktop = Type("call StoryLetterView Continue", "call DesktopController Open Files", "call DesktopController Open Notes", "show DesktopController");
             Assert.Contains("window Files: open, at", desktop);
             Assert.Contains("window Notes: open, focused", desktop);
+            desktop = Type("drag DesktopWindow.Notes._headerImage 100,-50", "drag DesktopWindow.Notes._resizeGrip 100,-50", "show DesktopController");
+            Assert.Contains("window Notes: open, focused, at 324,-210 size 1572x762", desktop);
 
             desktop = Type("click DesktopWindow.Notes._maximizeButton", "click DesktopWindow.Files._minimizeButton", "show DesktopController");
             Assert.Contains("window Files: minimized", desktop);
@@ -184,6 +186,8 @@ namespace FixOS.Tests
             NewGame();
             Assert.Contains("last sound WindowOpen x0.8", Type("call DesktopController Open Notes", "show GameAudio"));
             Assert.Contains("_effectsSource: volume 0.45, last sound Click x0.45", Type("click DesktopWindow.Notes._maximizeButton", "show GameAudio"));
+            Assert.Contains("tooltip shown: Store", Type("hover DesktopController.App_Store on"));
+            Assert.Contains("tooltip hidden", Type("hover DesktopController.App_Store off"));
 
             var notes = Type("click NotesApplication._categoriesRoot 2", "show NotesApplication");
             Assert.Contains("2. Аккаунты и сеансы | Открыто", notes);
