@@ -57,6 +57,18 @@ namespace FixOS.Tests
         }
 
         [Fact]
+        public void OrderAssets_AreUsedWhenGiven_AndAFailingOneIsLeftOut()
+        {
+            var tutorial = ScriptableObject.CreateInstance<OrderDefinition>();
+            var broken = ScriptableObject.CreateInstance<OrderDefinition>();
+            typeof(OrderDefinition).GetField("_useDefaultOrder", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(broken, false);
+
+            var session = Load(null, out _, tutorial, broken);
+
+            Assert.Equal(DefaultOrders.TutorialId, Assert.Single(session.World.Orders).Id);
+        }
+
+        [Fact]
         public void Continue_RestoresTheSavedStateAndFallsBackToTheBackup()
         {
             var session = Load(null, out var controller);
@@ -109,13 +121,14 @@ namespace FixOS.Tests
         /// A game scene holding the session and the controller that lists it, loaded and
         /// initialized as LoadingManager does.
         /// </summary>
-        private static GameSession Load(List<float> progress, out GameController controller)
+        private static GameSession Load(List<float> progress, out GameController controller, params OrderDefinition[] orders)
         {
             GameSession session = null;
             GameController built = null;
             EngineHost.RegisterScene("Game", () =>
             {
                 session = new GameObject("Session").AddComponent<GameSession>();
+                typeof(GameSession).GetField("_orders", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(session, orders);
                 built = new GameObject("Controller").AddComponent<GameController>();
                 typeof(GameController).GetField("initializerComponents", BindingFlags.NonPublic | BindingFlags.Instance)
                     .SetValue(built, new MonoBehaviour[] { session });
