@@ -223,8 +223,7 @@ namespace FixOS.Host
                 if (enter && handler is IPointerEnterHandler over) over.OnPointerEnter(pointer);
                 if (!enter && handler is IPointerExitHandler leave) leave.OnPointerExit(pointer);
             }
-            if (Node(part).GetComponent<UITooltip>() is UITooltip tip
-                && typeof(UITooltip).GetField("_panel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(tip) is GameObject panel)
+            if (Node(part).GetComponent<UITooltip>() is UITooltip tip && Scenes.Get(tip, "_panel") is GameObject panel)
                 output.WriteLine("tooltip " + (panel.activeSelf ? "shown: " + panel.GetComponentInChildren<TMP_Text>(true)?.text : "hidden"));
         }
 

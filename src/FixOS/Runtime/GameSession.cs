@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using FixOS.Data;
 using FixOS.Save;
 using Load;
@@ -43,16 +44,9 @@ namespace FixOS.Runtime
             yield return null;
 
             var orders = new List<OrderData>();
-            IEnumerable<OrderData> source = DefaultOrders.Create();
-            if (_orders != null && _orders.Length > 0)
-            {
-                var assets = new List<OrderData>();
-                foreach (var definition in _orders)
-                {
-                    if (definition != null) assets.Add(definition.Data);
-                }
-                source = assets;
-            }
+            IEnumerable<OrderData> source = _orders != null && _orders.Length > 0
+                ? _orders.Where(definition => definition != null).Select(definition => definition.Data)
+                : DefaultOrders.Create();
             // An order that fails its own check is left out, so one bad asset does not stop the
             // shift.
             foreach (var order in source)
