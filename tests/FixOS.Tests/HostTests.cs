@@ -178,6 +178,13 @@ namespace FixOS.Tests
             Assert.Single(Regex.Matches(next, "notice:"));
             Assert.Contains("День ещё не завершён", next);
             Assert.DoesNotContain("notice:", Type("wait 8.5", "show NotificationView"));
+
+            // A card opens its order even while the browser shows a page.
+            Type(Tutorial);
+            var opened = Type("call HelpHubController OpenOrder delivery", "call HelpHubController AcceptPreviewOrder", "call HelpHubController OpenPage",
+                "wait 90", "click NotificationToast._openButton", "show HelpHubController");
+            Assert.Contains("_previewPanel on", opened);
+            Assert.Contains("_orderTitle: Дмитрий / Странные сообщения клиентам", opened);
         }
 
         [Fact]

@@ -236,13 +236,13 @@ namespace FixOS.Applications
         /// <summary>Opens the request from Browser. New requests always stop at a read-only case file.</summary>
         public void OpenOrder(string id)
         {
+            // Browser owns the desktop surface, so keep the client inbox visible even while reading details.
+            if (_browser != null) _browser.OpenHelpHub();
             if (World == null) return;
             OrderRuntime order = World.GetOrder(id);
             // Ignores ids that are unknown or not yet revealed, so hidden orders cannot be opened
             // from outside.
             if (order == null || !order.IsRevealed) return;
-            // Browser owns the desktop surface, so keep the client inbox visible even while reading details.
-            if (_browser != null) _browser.OpenHelpHub();
             if (order.Status == OrderStatus.Available)
             {
                 // Available orders open as a read-only preview and are not selected. Accepting is
