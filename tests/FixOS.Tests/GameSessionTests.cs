@@ -96,7 +96,7 @@ namespace FixOS.Tests
         }
 
         [Fact]
-        public void FailedBackgroundWrite_IsReportedThroughFeedback()
+        public void FailedWrites_AreReported_TheCheckpointAlsoInTheLog()
         {
             // A file where the save folder should be makes every write fail.
             Directory.CreateDirectory(_folder);
@@ -115,6 +115,15 @@ namespace FixOS.Tests
             var (ok, text) = Assert.Single(feedback);
             Assert.False(ok);
             Assert.StartsWith("Не удалось сохранить смену", text);
+
+            // Leaving for the menu unloads the scene that would show the card.
+            var log = new StringWriter();
+            var standardError = Console.Error;
+            Console.SetError(log);
+            try { session.SaveCheckpoint(); }
+            finally { Console.SetError(standardError); }
+            Assert.Contains("[warning] Не удалось сохранить смену", log.ToString());
+            Assert.Contains(Path.Combine(_folder, "blocked"), log.ToString());
         }
 
         /// <summary>

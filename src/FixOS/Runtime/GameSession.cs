@@ -84,12 +84,13 @@ namespace FixOS.Runtime
 
         /// <summary>
         /// Writes the current state at once, e.g. when the player leaves for the menu. Does nothing
-        /// while saving is off.
+        /// while saving is off. A failure also goes to the log, which outlives the game scene.
         /// </summary>
         public void SaveCheckpoint()
         {
-            if (World == null || !_savingEnabled) return;
-            if (!GameSaveStorage.TrySave(World.CreateSaveData(), out string message)) Feedback(false, message);
+            if (World == null || !_savingEnabled || GameSaveStorage.TrySave(World.CreateSaveData(), out string message)) return;
+            Debug.LogWarning(message, this);
+            Feedback(false, message);
         }
 
         public void Feedback(bool success, string message)
