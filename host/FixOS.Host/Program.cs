@@ -31,7 +31,7 @@ namespace FixOS.Host
             var folder = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("FIXOS_DATA");
             UnityEngine.Application.persistentDataPath = Path.GetFullPath(string.IsNullOrEmpty(folder) ? "saves" : folder);
             Start();
-            Console.WriteLine("call <View> <Method> [args] | click <View>.<field> [row] | type <View>.<field> <text> | " +
+            Console.WriteLine("call <View> <Method> [args] | click <View>.<field> [row] [double] | type <View>.<field> <text> | " +
                 "toggle <View>.<field> on|off | slide <View>.<field> <value> | drag <View>.<field> <dx,dy> | hover <View>.<field> on|off | key escape | wait <seconds> | show <View> | quit");
             string line;
             while ((line = Console.ReadLine()) != null)
@@ -160,71 +160,74 @@ namespace FixOS.Host
         {
             var target = Member(args[0], output);
             if (target == null) return;
-            if (args.Length > 1)
+            var words = args.Length > 1 ? args[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : Array.Empty<string>();
+            var row = words.FirstOrDefault(word => word != "double");
+            if (row != null)
             {
-                target = Row(target, int.Parse(args[1]));
+                target = Row(target, int.Parse(row));
                 if (target == null)
                 {
-                    output.WriteLine($"no row {args[1]} in {args[0]}");
+                    output.WriteLine($"no row {row} in {args[0]}");
                     return;
                 }
             }
             var node = Node(target);
             var button = target as Button ?? node.GetComponent<Button>() ?? node.GetComponentInChildren<Button>(true);
-            if (button == null)
+            // An object that is not a button (a window's title bar) takes the press on its own handlers.
+            var pressed = button != null ? button.gameObject : node.GetComponents<Component>().Any(handler => handler is IPointerDownHandler or IPointerClickHandler) ? node : null;
+            if (pressed == null)
             {
-                output.WriteLine(args[0] + " is not a button");
+                output.WriteLine(args[0] + " takes no clicks");
                 return;
             }
-            if (Refused(button, args[0], output)) return;
-            // As the event system does: pointer down and click go to the pressed object's handlers.
-            var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = 1 };
-            foreach (var handler in button.GetComponents<Component>())
+            if (button != null && Refused(button, args[0], output)) return;
+            // As the event system does: pointer down and click go to the pressed object's handlers;
+            // the second click of a double-click counts 2.
+            for (var count = 1; count <= (words.Contains("double") ? 2 : 1); count++)
             {
-                if (handler is IPointerDownHandler down) down.OnPointerDown(pointer);
-            }
-            foreach (var handler in button.GetComponents<Component>())
-            {
-                if (handler is IPointerClickHandler click) click.OnPointerClick(pointer);
+                var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = count };
+                Send<IPointerDownHandler>(pressed, down => down.OnPointerDown(pointer));
+                Send<IPointerClickHandler>(pressed, click => click.OnPointerClick(pointer));
             }
         }
 
         /// <summary>
-        /// As the event system does for a pointer pressed on the object and moved by dx,dy: begin
-        /// drag, then drag.
+        /// As the event system does for a pointer pressed on the object and moved by dx,dy: pointer
+        /// down, begin drag, then drag.
         /// </summary>
         private static void Drag(string[] args, TextWriter output)
         {
             var part = Member(args[0], output);
             if (part == null || !Convert(args[1], typeof(Vector2), out var by)) return;
-            var handlers = Node(part).GetComponents<Component>();
+            var node = Node(part);
             var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left };
-            foreach (var handler in handlers)
-            {
-                if (handler is IBeginDragHandler begin) begin.OnBeginDrag(pointer);
-            }
+            Send<IPointerDownHandler>(node, down => down.OnPointerDown(pointer));
+            Send<IBeginDragHandler>(node, begin => begin.OnBeginDrag(pointer));
             pointer.position = (Vector2)by;
-            foreach (var handler in handlers)
-            {
-                if (handler is IDragHandler drag) drag.OnDrag(pointer);
-            }
+            Send<IDragHandler>(node, drag => drag.OnDrag(pointer));
         }
 
         /// <summary>
-        /// The pointer enters (on) or leaves (off) the object.
+        /// The pointer enters (on) or leaves (off) the object; as the event system does, the object
+        /// and each of its parents get the event.
         /// </summary>
         private static void Pointer(string target, TextWriter output, bool enter)
         {
             var part = Member(target, output);
             if (part == null) return;
             var pointer = new PointerEventData(EventSystem.current);
-            foreach (var handler in Node(part).GetComponents<Component>())
+            for (var node = Node(part).transform; node != null; node = node.parent)
             {
-                if (enter && handler is IPointerEnterHandler over) over.OnPointerEnter(pointer);
-                if (!enter && handler is IPointerExitHandler leave) leave.OnPointerExit(pointer);
+                if (enter) Send<IPointerEnterHandler>(node.gameObject, over => over.OnPointerEnter(pointer));
+                else Send<IPointerExitHandler>(node.gameObject, leave => leave.OnPointerExit(pointer));
             }
             if (Node(part).GetComponent<UITooltip>() is UITooltip tip && Scenes.Get(tip, "_panel") is GameObject panel)
                 output.WriteLine("tooltip " + (panel.activeSelf ? "shown: " + panel.GetComponentInChildren<TMP_Text>(true)?.text : "hidden"));
+        }
+
+        private static void Send<T>(GameObject node, Action<T> handle)
+        {
+            foreach (var handler in node.GetComponents<Component>().OfType<T>().ToList()) handle(handler);
         }
 
         private static void Type(string target, string text, TextWriter output) =>
@@ -355,6 +358,8 @@ namespace FixOS.Host
                     (source.isPlaying ? $", playing {source.clip.name}" : "") + (source.lastOneShotClip != null ? $", last sound {source.lastOneShotClip.name} x{source.lastOneShotVolume.ToString("0.##", CultureInfo.InvariantCulture)}" : "")
                 : null;
             if (line != null) output.WriteLine(line);
+            if (go.GetComponent<LayoutElement>() is LayoutElement layout && layout.preferredHeight >= 0)
+                output.WriteLine($"{go.name} layout height {layout.preferredHeight:0}");
             if (line != null && go.GetComponent<Button>() != null) return;
             var index = 0;
             foreach (Transform child in node)

@@ -97,6 +97,7 @@ namespace FixOS.Host
             {
                 var icon = (Button)Part(typeof(Button), "App_" + app, taskbar);
                 icon.onClick.AddListener(() => desktop.Open(app));
+                Set(icon.GetComponent<UISoundFeedback>(), "_playHover", true);
                 TutorialTarget.Assign(icon.gameObject, "App_" + app);
                 var tip = Text(icon.transform, "Tooltip", app.ToString()).gameObject;
                 tip.SetActive(false);
@@ -151,6 +152,7 @@ namespace FixOS.Host
             var letter = Add<StoryLetterView>(root);
             var scroll = (Component)Field(letter, "_scroll", Panel(letter, "_letterPanel").transform);
             var body = (TMP_Text)Field(letter, "_bodyText", scroll.transform);
+            Sized(body.gameObject, 760, 600);
             body.gameObject.AddComponent<ScrollableTextView>().Configure(body, body.gameObject.AddComponent<LayoutElement>());
             Panel(Add<ShiftSummaryView>(root), "_summaryPanel");
             Add<NotificationView>(root);

@@ -101,12 +101,14 @@ namespace FixOS.Tests
             var desktop = Type("call StoryLetterView Continue", "call DesktopController Open Files", "call DesktopController Open Notes", "show DesktopController");
             Assert.Contains("window Files: open, at", desktop);
             Assert.Contains("window Notes: open, focused", desktop);
+            Assert.Contains("window Files: open, focused", Type("drag DesktopWindow.Files._headerImage 0,0", "show DesktopController"));
             desktop = Type("drag DesktopWindow.Notes._headerImage 100,-50", "drag DesktopWindow.Notes._resizeGrip 100,-50", "show DesktopController");
             Assert.Contains("window Notes: open, focused, at 324,-210 size 1572x762", desktop);
 
-            desktop = Type("click DesktopWindow.Notes._maximizeButton", "click DesktopWindow.Files._minimizeButton", "show DesktopController");
+            desktop = Type("click DesktopWindow.Notes._headerImage double", "click DesktopWindow.Files._minimizeButton", "show DesktopController");
             Assert.Contains("window Files: minimized", desktop);
             Assert.Contains("window Notes: open, focused, maximized, at 16,-128 size 1888x840", desktop);
+            Assert.Contains("window Notes: open, focused, at 324,-210", Type("click DesktopWindow.Notes._headerImage double", "show DesktopController"));
             Assert.DoesNotContain("window Notes", Type("click DesktopWindow.Notes._closeButton", "show DesktopController"));
 
             var paused = Type("key escape", "call DesktopController Open Tasks", "show DesktopController", "show PauseController");
@@ -134,6 +136,7 @@ namespace FixOS.Tests
             var letter = Type("show StoryLetterView");
             Assert.Contains("_senderText: Письмо себе · День 1", letter);
             Assert.Contains("_buttonText: Начать первый день", letter);
+            Assert.Matches(@"_bodyText layout height [1-9]\d+", letter);
             Assert.Contains("_letterPanel off", Type("call StoryLetterView Continue", "show StoryLetterView"));
 
             Assert.Contains("notice: Действие недоступно | Укажи ник для профиля", Type("click DesktopController.App_Browser", "call HelpHubController Register"));
@@ -173,8 +176,9 @@ namespace FixOS.Tests
                 "call ShiftSummaryView StartNextDay", "call HelpHubController Register");
             Assert.Single(Regex.Matches(shown, "notice:"));
             Assert.Contains("Укажи ник для профиля", shown);
+            Assert.Contains("Укажи ник для профиля", Type("hover NotificationToast._messageText on", "wait 10", "show NotificationView"));
 
-            var next = Type("wait 8.5");
+            var next = Type("hover NotificationToast._messageText off", "wait 8.5");
             Assert.Single(Regex.Matches(next, "notice:"));
             Assert.Contains("День ещё не завершён", next);
             Assert.DoesNotContain("notice:", Type("wait 8.5", "show NotificationView"));
@@ -193,7 +197,9 @@ namespace FixOS.Tests
             NewGame();
             Assert.Contains("last sound WindowOpen x0.8", Type("call DesktopController Open Notes", "show GameAudio"));
             Assert.Contains("_effectsSource: volume 0.45, last sound Click x0.45", Type("click DesktopWindow.Notes._maximizeButton", "show GameAudio"));
-            Assert.Contains("tooltip shown: Store", Type("hover DesktopController.App_Store on"));
+            var hovered = Type("hover DesktopController.App_Store on", "show GameAudio");
+            Assert.Contains("tooltip shown: Store", hovered);
+            Assert.Contains("last sound Hover x0.16", hovered);
             Assert.Contains("tooltip hidden", Type("hover DesktopController.App_Store off"));
 
             var notes = Type("click NotesApplication._categoriesRoot 2", "show NotesApplication");
