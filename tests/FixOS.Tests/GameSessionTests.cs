@@ -20,24 +20,8 @@ namespace FixOS.Tests
     /// GameSession as the loading stage of GameController: building the world, its clock and its
     /// saves, on the engine stand-in.
     /// </summary>
-    public class GameSessionTests : IDisposable
+    public class GameSessionTests : EngineTest
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "fixos-session-" + Guid.NewGuid().ToString("N"));
-
-        public GameSessionTests()
-        {
-            EngineHost.Reset();
-            Application.persistentDataPath = _folder;
-            GameLaunchRequest.ContinueSavedGame = false;
-        }
-
-        public void Dispose()
-        {
-            GameSaveStorage.FlushPending();
-            EngineHost.Reset();
-            if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
-        }
-
         [Fact]
         public void NewGame_LoadsThroughTheControllerAndItsClockRunsOnlyAfterStart()
         {

@@ -13,23 +13,11 @@ namespace FixOS.Tests
     /// <summary>
     /// The console host driven line by line as a player types, from the menu into the game.
     /// </summary>
-    public class HostTests : IDisposable
+    public class HostTests : EngineTest
     {
-        private readonly string _folder = Path.Combine(Path.GetTempPath(), "fixos-host-" + Guid.NewGuid().ToString("N"));
-
         public HostTests()
         {
-            EngineHost.Reset();
-            Application.persistentDataPath = _folder;
-            GameLaunchRequest.ContinueSavedGame = false;
             Program.Start();
-        }
-
-        public void Dispose()
-        {
-            GameSaveStorage.FlushPending();
-            EngineHost.Reset();
-            if (Directory.Exists(_folder)) Directory.Delete(_folder, true);
         }
 
         /// <summary>
