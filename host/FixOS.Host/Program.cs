@@ -161,6 +161,7 @@ namespace FixOS.Host
             var target = Member(args[0], output);
             if (target == null) return;
             var words = args.Length > 1 ? args[1].Split(' ', StringSplitOptions.RemoveEmptyEntries) : Array.Empty<string>();
+            var clicks = words.Contains("double") ? 2 : 1;
             var row = words.FirstOrDefault(word => word != "double");
             if (row != null)
             {
@@ -183,7 +184,7 @@ namespace FixOS.Host
             if (button != null && Refused(button, args[0], output)) return;
             // As the event system does: pointer down and click go to the pressed object's handlers;
             // the second click of a double-click counts 2.
-            for (var count = 1; count <= (words.Contains("double") ? 2 : 1); count++)
+            for (var count = 1; count <= clicks; count++)
             {
                 var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, clickCount = count };
                 Send<IPointerDownHandler>(pressed, down => down.OnPointerDown(pointer));

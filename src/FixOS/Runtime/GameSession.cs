@@ -88,7 +88,8 @@ namespace FixOS.Runtime
         /// </summary>
         public void SaveCheckpoint()
         {
-            if (World == null || !_savingEnabled || GameSaveStorage.TrySave(World.CreateSaveData(), out string message)) return;
+            if (World == null || !_savingEnabled) return;
+            if (GameSaveStorage.TrySave(World.CreateSaveData(), out string message)) return;
             Debug.LogWarning(message, this);
             Feedback(false, message);
         }
