@@ -217,6 +217,7 @@ namespace FixOS.Tests
         {
             NewGame();
             Type(Tutorial[..9]);
+            Assert.Contains("0. проект.pdf.exe | Документ | Папка клиента (selected)", Type("show FilesApplication"));
             var files = Type("call FilesApplication ViewProperties", "show FilesApplication");
             Assert.Contains("_propertiesText: Настоящий тип: Приложение\n    Значок похож на PDF", files);
             Assert.Contains("[_quarantineButton] on", files);

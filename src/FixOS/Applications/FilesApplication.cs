@@ -47,7 +47,8 @@ namespace FixOS.Applications
 
                     row.Setup(
                         file.Data.Name,
-                        Kind(file.Data.Kind),
+                        // A disguised file reads as a document until its properties are viewed.
+                        Kind(file.Data.DisguisedAsDocument && !file.PropertiesViewed ? FileKind.Document : file.Data.Kind),
                         Location(file.Location),
                         () => World.SelectFile(orderId, file.Data.Id),
                         _visuals != null
