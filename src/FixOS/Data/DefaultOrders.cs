@@ -250,10 +250,10 @@ namespace FixOS.Data
                 required.Add(evidenceId);
                 goals.Add(Goal("Добавить анализ: " + file.Name, ConditionType.EvidenceCollected, evidenceId, ApplicationType.Scan, "files"));
                 // The last goal depends on IsDangerous. A dangerous file must end quarantined, any
-                // other must stay available, and the goal text prefix follows the same flag.
+                // other must stay available, and the text prefix and the app follow the same flag.
                 goals.Add(Goal((file.IsDangerous ? "Изолировать: " : "Сохранить: ") + file.Name,
                     file.IsDangerous ? ConditionType.FileQuarantined : ConditionType.FileAvailable, file.Id,
-                    ApplicationType.Files, "files"));
+                    file.IsDangerous ? ApplicationType.Scan : ApplicationType.Files, "files"));
             }
             return new OrderData(id, title, client, avatar, description, opening, success, kind, reward,
                 experience, duration, conclusion, files, null, null, evidence, required, goals, day);
