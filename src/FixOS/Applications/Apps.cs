@@ -73,9 +73,9 @@ namespace FixOS.Applications
             }
 
             // The reason text from the world is shown while finishing is still blocked.
-            bool hasQuestion = World.CanFinishIncident(out string reason);
+            bool canFinish = World.CanFinishIncident(out string reason);
             if (_statusText != null)
-                _statusText.text = World.Incident.IsActive ? (hasQuestion ? "Проверки выполнены. Можно продолжить смену" : reason) : "";
+                _statusText.text = World.Incident.IsActive ? (canFinish ? "Проверки выполнены. Можно продолжить смену" : reason) : "";
 
             // Sharing the code is possible only at the verification stage, before a report or
             // block, and while not paused.
@@ -85,9 +85,9 @@ namespace FixOS.Applications
                 _shareCodeButton.gameObject.SetActive(World.Incident.Stage == IncidentStage.Verification && !World.Incident.Reported && !World.Incident.Blocked);
 
             if (_finishButton != null)
-                _finishButton.interactable = hasQuestion && !World.IsPaused;
+                _finishButton.interactable = canFinish && !World.IsPaused;
             if (_finishButton != null)
-                _finishButton.gameObject.SetActive(hasQuestion);
+                _finishButton.gameObject.SetActive(canFinish);
 
             // Questioning support is offered only while there is at most one message and support
             // is not blocked.

@@ -393,21 +393,21 @@ namespace FixOS.Applications
 
             // This default message is what Feedback shows when the own foreign session is not
             // selected, because the short-circuit skips the call that would overwrite it.
-            var handled = "Выберите сеанс для завершения";
+            var message = "Выберите сеанс для завершения";
             bool revoked;
             if (_ownAccount)
             {
-                revoked = _ownForeignSelected && World.TryRevokeOwnForeignSession(out handled);
+                revoked = _ownForeignSelected && World.TryRevokeOwnForeignSession(out message);
             }
             else
             {
-                // If Order is null, handled keeps the default prompt, which serves as the
+                // If Order is null, message keeps the default prompt, which serves as the
                 // user-facing reason.
                 revoked = Order != null &&
-                    World.TryRevokeSession(Order.Id, Order.SelectedSessionId, out handled);
+                    World.TryRevokeSession(Order.Id, Order.SelectedSessionId, out message);
             }
 
-            Feedback(revoked, handled);
+            Feedback(revoked, message);
         }
 
         public void ReplacePassword()

@@ -188,7 +188,7 @@ namespace FixOS.Data
                 "Актуальная версия установлена. Обновления доступны только внутри редактора, вложения из писем не используются.", "Studio Editor");
             // The link evidence and goals use update.Id rather than a literal, so the link id can
             // change without breaking them.
-            List<EvidenceData> conditions = new List<EvidenceData>
+            List<EvidenceData> evidence = new List<EvidenceData>
             {
                 new EvidenceData("official_update", "Сервис не требует вложение из письма", update.Id, ConditionType.TrustedPageViewed, update.Id),
                 new EvidenceData("remote_access", "Скрытый доступ и отправка паролей", "plugin", ConditionType.FileScanned, "plugin")
@@ -214,7 +214,7 @@ namespace FixOS.Data
                 "Привет, это снова я. В студию пришло письмо: для нового проекта нужно обновление редактора. Коллеги спрашивают, ставить ли его. Мне это напомнило тот просмотрщик. Вот ссылка и вложения. Посмотришь? Договор и эскиз нам нужны для работы.",
                 "Спасибо! Предупредила всю студию, программу никто не запускал. Теперь знаю, кому написать, когда что-то выглядит странно :)",
                 OrderKind.Studio, 420, 80, 660, ReportConclusion.DangerousFile,
-                files, new List<LinkData> { update }, null, conditions,
+                files, new List<LinkData> { update }, null, evidence,
                 new List<string> { "official_update", "remote_access" }, goals, 3);
         }
 

@@ -144,8 +144,8 @@ namespace FixOS.Data
         public ConditionData Condition => _condition;
 
         public EvidenceData() { }
-        public EvidenceData(string id, string text, string sourceId, ConditionType condition, string targetId)
-        { _id = id; _text = text; _sourceId = sourceId; _condition = new ConditionData(condition, targetId); }
+        public EvidenceData(string id, string text, string sourceId, ConditionType type, string targetId)
+        { _id = id; _text = text; _sourceId = sourceId; _condition = new ConditionData(type, targetId); }
     }
 
     [Serializable]

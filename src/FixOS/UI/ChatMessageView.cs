@@ -75,11 +75,11 @@ namespace FixOS.UI
 
             // Row height is at least 100, else text height plus 86. Text measuring 40 gives 48,
             // then max(100, 134) = 134.
-            float minimumHeight=Mathf.Max(100f,preferredHeight+86f);
+            float height=Mathf.Max(100f,preferredHeight+86f);
             // Writing only on a real change stops the layout pass this causes from resetting the
             // same height again.
-            if(Mathf.Abs(_layout.preferredHeight-minimumHeight)>0.1f)
-                _layout.preferredHeight=minimumHeight;
+            if(Mathf.Abs(_layout.preferredHeight-height)>0.1f)
+                _layout.preferredHeight=height;
         }
     }
 }

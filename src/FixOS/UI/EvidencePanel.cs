@@ -48,13 +48,13 @@ namespace FixOS.UI
                 string source=Order.Files.TryGetValue(evidence.SourceId,out FileRuntime file)?file.Data.Name:
                     Order.Links.TryGetValue(evidence.SourceId,out LinkRuntime link)?link.Data.Url:
                     Order.Sessions.TryGetValue(evidence.SourceId,out SessionRuntime session)?session.Data.Device:"Данные заказа";
-                string checkbox=_reportSelection
+                string status=_reportSelection
                     ?(Order.IsEvidenceSelected(evidence.Id)?"Выбрано":"Выбрать")
                     :(Order.HasEvidence(evidence.Id)?"Добавлено":"Добавить в отчёт");
                 // The closure captures the order id, not the runtime object, so the click
                 // re-resolves the order in case the world changed since the refresh.
                 row.Setup(evidence.Text,"Источник: "+source,
-                    checkbox,()=>Choose(orderId,evidence.Id),null,CanWork);
+                    status,()=>Choose(orderId,evidence.Id),null,CanWork);
                 // Tutorial targets use "report." or "collect." prefixes so the same evidence id
                 // maps to distinct steps in the two modes.
                 if(Order.Data.Kind==OrderKind.Tutorial)TutorialTarget.Assign(row.gameObject,(_reportSelection?"report.":"collect.")+evidence.Id);

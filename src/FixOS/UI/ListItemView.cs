@@ -66,12 +66,12 @@ namespace FixOS.UI
             if (w <= 80f) return;
             // Text starts at 72 past the left edge when an icon shows, otherwise at 20; 20 more is
             // kept on the right.
-            float iconWidth = _icon != null && _icon.gameObject.activeSelf && _icon.enabled ? 72f : 20f;
+            float left = _icon != null && _icon.gameObject.activeSelf && _icon.enabled ? 72f : 20f;
             // For example a 400 wide row with an icon leaves 400 - 72 - 20 = 308 for text.
-            float textWidth = w - iconWidth - 20f, y = _compact?10f:12f;
-            Arrange(_titleText, iconWidth, textWidth, ref y);
-            Arrange(_descriptionText, iconWidth, textWidth, ref y);
-            Arrange(_statusText, iconWidth, textWidth, ref y);
+            float textWidth = w - left - 20f, y = _compact?10f:12f;
+            Arrange(_titleText, left, textWidth, ref y);
+            Arrange(_descriptionText, left, textWidth, ref y);
+            Arrange(_statusText, left, textWidth, ref y);
             // Height never drops below 84 compact or 128 normal; 6 is bottom padding.
             float height = Mathf.Max(_compact?84f:128f, y + 6f);
             // Written only on a real change to avoid triggering layout rebuilds every pass.

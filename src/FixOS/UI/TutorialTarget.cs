@@ -54,16 +54,16 @@ namespace FixOS.UI
                     if (window != null)
                     {
                         var siblings = window.transform.parent;
-                        var startsModal = false;
+                        var covered = false;
                         for (var i = window.transform.GetSiblingIndex() + 1; i < siblings.childCount; i++)
                         {
                             if (siblings.GetChild(i).gameObject.activeInHierarchy)
                             {
-                                startsModal = true;
+                                covered = true;
                                 break;
                             }
                         }
-                        if (startsModal)
+                        if (covered)
                         {
                             continue;
                         }
