@@ -135,10 +135,9 @@ namespace FixOS.Applications
             if (!string.IsNullOrEmpty(_previewOrderId))
             {
                 OrderRuntime preview = World.GetOrder(_previewOrderId);
-                string reason;
                 // The reason string is shown only when acceptance is refused. It is read even if
                 // the order lookup returned null.
-                bool canAccept = World.CanAccept(preview, out reason);
+                bool canAccept = World.CanAccept(preview, out string reason);
                 if (preview != null)
                 {
                     if (_orderTitle != null) _orderTitle.text = preview.Data.ClientName + " / " + preview.Data.Title;
@@ -227,8 +226,7 @@ namespace FixOS.Applications
             // "FixUser" is used only when no input field is wired. An empty typed nickname is
             // passed through unchanged.
             string nickname = _nicknameInput != null ? _nicknameInput.text : "FixUser";
-            string message;
-            bool ok = World.TryRegister(nickname, _uniquePassword, _secondFactor, out message);
+            bool ok = World.TryRegister(nickname, _uniquePassword, _secondFactor, out string message);
             if (_registrationStatus != null) _registrationStatus.text = message;
             Feedback(ok, message);
         }
@@ -263,8 +261,7 @@ namespace FixOS.Applications
         public void AcceptPreviewOrder()
         {
             if (World == null || string.IsNullOrEmpty(_previewOrderId)) return;
-            string message;
-            bool ok = World.TryAcceptOrder(_previewOrderId, out message);
+            bool ok = World.TryAcceptOrder(_previewOrderId, out string message);
             // On failure the preview stays open so the refusal reason remains visible.
             if (ok) _previewOrderId = "";
             Feedback(ok, message);

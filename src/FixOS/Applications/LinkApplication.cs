@@ -55,8 +55,7 @@ namespace FixOS.Applications
             // Only the order's own link has scripted data, so any other address is refused before
             // the world is asked.
             if (!System.String.Equals(requested, SelectedLink.Data.Url.TrimEnd('/'), System.StringComparison.OrdinalIgnoreCase)) { Feedback(false, "Для этого адреса нет сценарных сведений. Используйте ссылку выбранного заказа"); return; }
-            string message;
-            bool ok = World.TryAnalyzeLink(Order.Id, SelectedLink.Data.Id, out message);
+            bool ok = World.TryAnalyzeLink(Order.Id, SelectedLink.Data.Id, out string message);
             Feedback(ok, message);
         }
         public void OpenPage()
@@ -65,9 +64,8 @@ namespace FixOS.Applications
         { if (_desktop != null) _desktop.Open(ApplicationType.Browser); if (_browser != null) _browser.OpenTrustedPage(); }
         private static string Domain(string url)
         {
-            System.Uri uri;
             // Strings that are not absolute URIs are shown unchanged instead of failing.
-            return System.Uri.TryCreate(url, System.UriKind.Absolute, out uri) ? uri.Host : url;
+            return System.Uri.TryCreate(url, System.UriKind.Absolute, out System.Uri uri) ? uri.Host : url;
         }
     }
 }

@@ -52,15 +52,13 @@ namespace FixOS.Applications
             var active = World.GetActiveOrders();
             foreach (var activeOrder in active)
             {
-                // Copied per iteration so each row's click handler keeps its own order.
-                var capture = activeOrder;
-                var order = ListViewUtility.Create(_rowPrefab, _ordersRoot, _orderRows);
-                if (order == null) continue;
-                order.Setup(capture.Data.Title, capture.Data.ClientName + " / " + capture.Data.Reward + " кр.", "", () => World.SelectOrder(capture.Id));
+                var row = ListViewUtility.Create(_rowPrefab, _ordersRoot, _orderRows);
+                if (row == null) continue;
+                row.Setup(activeOrder.Data.Title, activeOrder.Data.ClientName + " / " + activeOrder.Data.Reward + " кр.", "", () => World.SelectOrder(activeOrder.Id));
                 // Compared by reference, so selection follows the live order object returned by
                 // World, not an equal copy.
-                order.SetSelected(ReferenceEquals(capture, Order));
-                _deadlineRows[capture.Id] = order;
+                row.SetSelected(ReferenceEquals(activeOrder, Order));
+                _deadlineRows[activeOrder.Id] = row;
             }
             if (World.Incident.IsActive)
             {
@@ -85,11 +83,10 @@ namespace FixOS.Applications
                 int done = 0;
                 foreach (var goal in Order.Data.Objectives)
                 {
-                    var capture = goal;
-                    bool complete = World.IsConditionMet(Order, capture.Condition);
+                    bool complete = World.IsConditionMet(Order, goal.Condition);
                     if (complete) done++;
                     var row = ListViewUtility.Create(_rowPrefab, _goalsRoot, _goalRows);
-                    if (row != null) row.Setup(capture.Text, "", complete ? "Выполнено" : "Открыть", () => OpenGoal(orderId, capture));
+                    if (row != null) row.Setup(goal.Text, "", complete ? "Выполнено" : "Открыть", () => OpenGoal(orderId, goal));
                 }
                 // With no objectives this divides by zero, and the float result becomes NaN rather
                 // than an exception.

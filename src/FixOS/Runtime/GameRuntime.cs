@@ -11,7 +11,7 @@ namespace FixOS.Runtime
     /// </summary>
     public class FileRuntime
     {
-        public FixOS.Data.FileData Data { get; }
+        public FileData Data { get; }
         public FileLocation Location { get; internal set; }
         public bool PropertiesViewed { get; internal set; }
         public bool AnalysisStarted { get; internal set; }
@@ -26,7 +26,7 @@ namespace FixOS.Runtime
         public float AnalysisProgress =>
             AnalysisDuration > 0 ? (float)(AnalysisElapsed / AnalysisDuration) : 0f;
 
-        public FileRuntime(FixOS.Data.FileData data)
+        public FileRuntime(FileData data)
         {
             Data = data;
         }
