@@ -113,7 +113,7 @@ namespace FixOS.UI
             // Browser is the default tool; each case below overrides it when the step needs
             // another application.
             _currentTool = ApplicationType.Browser;
-            var order = World.GetOrder("tutorial");
+            var order = World.GetOrder(DefaultOrders.TutorialId);
             switch (step)
             {
                 case TutorialStep.OpenBrowser:
@@ -301,7 +301,7 @@ namespace FixOS.UI
             // A target hidden, inactive or covered by a later window is not found; the frame then
             // falls back to the tool's desktop icon and the "open" button is shown.
             var target = TutorialTarget.Find(targetId);
-            var appButtonMissing = target == null;
+            var targetMissing = target == null;
             if (target == null)
             {
                 // Fall back to the required application icon.
@@ -310,7 +310,7 @@ namespace FixOS.UI
             if (_headingText != null)
             {
                 // Steps are numbered from zero, so the first step reads "1 / 13".
-                _headingText.text = ((int)step + 1) + " / 13 · " + heading;
+                _headingText.text = ((int)step + 1) + " / " + (int)TutorialStep.Completed + " · " + heading;
             }
             if (_hintText != null)
             {
@@ -332,7 +332,7 @@ namespace FixOS.UI
             }
             if (_openButton != null)
             {
-                _openButton.gameObject.SetActive(appButtonMissing && step != TutorialStep.ExplainDeadlines && !_notesExplanationPending);
+                _openButton.gameObject.SetActive(targetMissing && step != TutorialStep.ExplainDeadlines && !_notesExplanationPending);
             }
             _focusTarget = target;
             PositionFocus(_focusTarget);
